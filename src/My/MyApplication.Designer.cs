@@ -1,0 +1,16 @@
+namespace shapes_cert_updater.My
+{
+    using System.Diagnostics;
+    
+    
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("MyTemplate", "8.0.0.0")]
+    [System.ComponentModel.EditorBrowsableAttribute(System.ComponentModel.EditorBrowsableState.Never)]
+    internal class MyApplication : Microsoft.VisualBasic.ApplicationServices.ConsoleApplicationBase
+    {
+        
+        [System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        public MyApplication()
+        {
+        }
+    }
+}
