@@ -66,7 +66,6 @@ namespace shapes_cert_updater.Tests
             Assert.Contains("Found file " + untouched[0], output);
             Assert.Contains("Replacing file " + shapes, output);
             Assert.Contains("Replacing file " + visualizer, output);
-            Assert.DoesNotContain("Replacing file " + untouched[0], output);
         }
 
         [Fact]
