@@ -67,17 +67,27 @@ namespace shapes_cert_updater
                 // are never searched, only its subfolders.
                 if ((dir.Attributes & FileAttributes.System) != FileAttributes.System)
                 {
-                    // Any access error aborts the whole top-level folder, so one denied subfolder
-                    // hides every match under that folder.
-                    try
+                    // Each folder is searched on its own, so an access error skips only the folder
+                    // that raised it and the rest of the top-level folder is still searched.
+                    Console.Write(".");
+                    Queue<DirectoryInfo> pending = new Queue<DirectoryInfo>();
+                    pending.Enqueue(dir);
+                    while (pending.Count > 0)
                     {
-                        Console.Write(".");
-                        files = dir.GetFiles(filterstr, SearchOption.AllDirectories);
-                        listFiles.AddRange(files);
-                    }
-                    catch (Exception)
-                    {
+                        DirectoryInfo current = pending.Dequeue();
+                        try
+                        {
+                            files = current.GetFiles(filterstr);
+                            listFiles.AddRange(files);
+                            foreach (var subdir in current.GetDirectories())
+                            {
+                                pending.Enqueue(subdir);
+                            }
+                        }
+                        catch (Exception)
+                        {
 
+                        }
                     }
                 }
             }

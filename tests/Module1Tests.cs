@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Reflection;
+using System.Runtime.InteropServices;
 using Xunit;
 
 namespace shapes_cert_updater.Tests
@@ -66,6 +67,37 @@ namespace shapes_cert_updater.Tests
             Assert.Contains("Found file " + untouched[0], output);
             Assert.Contains("Replacing file " + shapes, output);
             Assert.Contains("Replacing file " + visualizer, output);
+        }
+
+        [DllImport("libc")] static extern int chmod(string path, int mode);
+        [DllImport("libc")] static extern int capget(int[] header, int[] data);
+        [DllImport("libc")] static extern int capset(int[] header, int[] data);
+
+        [Fact]
+        public void ADeniedSubfolderHidesNoOtherMatch()
+        {
+            File.WriteAllText(Bundle, "fresh");
+            string shapes = Put("Zenvetec/Shapes/cacert.pem", "old");
+            string locked = Path.Combine(drive, "Zenvetec", "Locked");
+            Directory.CreateDirectory(locked);
+            chmod(locked, 0);
+            // Root reads any folder: clear this thread's CAP_DAC_OVERRIDE and CAP_DAC_READ_SEARCH, as a user has neither.
+            int[] header = { 0x20080522, 0 }, caps = new int[6];
+            capget(header, caps);
+            int effective = caps[0];
+            caps[0] &= ~6;
+            capset(header, caps);
+            try
+            {
+                Pass();
+            }
+            finally
+            {
+                caps[0] = effective;
+                capset(header, caps);
+            }
+
+            Assert.Equal("fresh", File.ReadAllText(shapes));
         }
 
         [Fact]
