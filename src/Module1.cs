@@ -119,15 +119,13 @@ namespace shapes_cert_updater
             }
             // Check to see if anything was found
 
-            object oCertFiles = CertFilesList.Count;
-
-            if ((int)oCertFiles == 0)
+            if (CertFilesList.Count == 0)
             {
                 Console.WriteLine("Could not find any instances of Shapes certificate on drive " + inDrvName);
                 return;
             }
 
-            for (i = 0; i <= (int)oCertFiles - 1; i++)
+            for (i = 0; i <= CertFilesList.Count - 1; i++)
             {
                 string cert = Conversions.ToString(CertFilesList[i]);
                 // The file may have been removed since the scan, so existence is checked again
